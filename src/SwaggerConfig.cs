@@ -1,0 +1,23 @@
+using System.Web.Http;
+using WebActivatorEx;
+using CaltaRio;
+using Swashbuckle.Application;
+
+namespace CaltaRio
+{
+    public class SwaggerConfig
+    {
+        public static void Register()
+        {
+            var thisAssembly = typeof(SwaggerConfig).Assembly;
+
+            // Publishes a single API version; the empty UI callback keeps the default interactive
+            // page settings.
+            GlobalConfiguration.Configuration
+                .EnableSwagger(c => c.SingleApiVersion("v1", "CaltaRio"))
+                .EnableSwaggerUi(c =>
+                {
+                });
+        }
+    }
+}
