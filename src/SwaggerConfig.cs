@@ -1,5 +1,4 @@
 using System.Web.Http;
-using WebActivatorEx;
 using CaltaRio;
 using Swashbuckle.Application;
 

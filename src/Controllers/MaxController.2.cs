@@ -1,5 +1,3 @@
-using CaltaRio.Database;
-using CaltaRio.Database.Data;
 using CaltaRio.Logs;
 using CaltaRio.Models;
 using System;
@@ -11,10 +9,7 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using Swashbuckle.Swagger.Annotations;
-using CaltaRio.Database.Shared;
 using Newtonsoft.Json;
-using CaltaRio.Database.Collections.Models;
-using CaltaRio.Database.Collections.Controllers;
 using System.Data.SqlTypes;
 
 namespace CaltaRio.Controllers

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Web;
 
 namespace CaltaRio.Models
@@ -14,5 +15,16 @@ namespace CaltaRio.Models
     {
         public int iGroupId { get; set; }
         public int iMaxId { get; set; }
+    }
+    /// <summary>
+    /// Paging and search of a chat query, with the last message seen of each group.
+    /// </summary>
+    public class GroupDetails
+    {
+        public List<Group> Details { get; set; }
+        public string sSearch { get; set; }
+        public int iDisplayLength { get; set; }
+        public int iDisplayStart { get; set; }
+        public int iUser { get; set; }
     }
 }
