@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -52,10 +51,21 @@ namespace CaltaRio.Tests
             return Http.GetStringAsync(sUrl).Result;
         }
 
-        public async Task<(int iStatus, string sBody)> Send(HttpMethod method, string sUrl, HttpContent content = null)
+        public JToken Json(string sUrl)
         {
-            var response = await Http.SendAsync(new HttpRequestMessage(method, sUrl) { Content = content });
-            return ((int)response.StatusCode, await response.Content.ReadAsStringAsync());
+            return JToken.Parse(Get(sUrl));
+        }
+
+        /// <summary>Sends the request and answers its status code and parsed body.</summary>
+        public (int iStatus, JToken body) Send(HttpMethod method, string sUrl, HttpContent content = null)
+        {
+            var response = Http.SendAsync(new HttpRequestMessage(method, sUrl) { Content = content }).Result;
+            return ((int)response.StatusCode, JToken.Parse(response.Content.ReadAsStringAsync().Result));
+        }
+
+        public JToken Post(string sUrl, string sJson)
+        {
+            return Send(HttpMethod.Post, sUrl, new StringContent(sJson, System.Text.Encoding.UTF8, "application/json")).body;
         }
 
         public void Dispose()
