@@ -154,6 +154,15 @@ namespace CaltaRio.Tests
         }
 
         [Fact]
+        public void AFailingStatementAnswersTheErrorAndSavesNothing()
+        {
+            var failed = app.Post("Max/PostTransaction", "{\"iDoctype\":2150,\"Header\":[{\"iTransId\":\"new\",\"sNarration\":\"rolled back\"}],\"Body\":[{\"iProduct\":201,\"fGross\":1}]}");
+            Assert.Equal("Error", (string)failed["Status"]);
+            Assert.Empty(Summary(2150, "rolled back")["Table"]);
+            Assert.Contains("mismatch", File.ReadAllText(Directory.GetFiles(Path.Combine(Program.sRoot, "data"), "logs*SydaTor*.txt").Single()));
+        }
+
+        [Fact]
         public void RequestsAreAuditedAndAFailedPostIsLogged()
         {
             string sData = Path.Combine(Program.sRoot, "data");
