@@ -30,6 +30,13 @@ namespace CaltaRio.Tests
                 + ",\"iProduct\":201,\"fQty\":10,\"fRate\":2.5,\"fGross\":" + fGross + "}]" + sSections + "}");
         }
 
+        /// <summary>Today's log file: Log.cs joins its folders with backslashes, which here are part of one file name.</summary>
+        private static string LogText(string sName)
+        {
+            var now = DateTime.Now;
+            return File.ReadAllText(Path.Combine(Program.sRoot, "data", sName.Replace("{day}", $"{now.Year}\\{now.Month}\\{now.Day}").Replace("{date}", now.ToString("yyyyMMdd"))));
+        }
+
         private int Saved(JToken envelope)
         {
             return (int)Result(envelope)["Table"][0]["iTransId"];
@@ -159,17 +166,16 @@ namespace CaltaRio.Tests
             var failed = app.Post("Max/PostTransaction", "{\"iDoctype\":2150,\"Header\":[{\"iTransId\":\"new\",\"sNarration\":\"rolled back\"}],\"Body\":[{\"iProduct\":201,\"fGross\":1}]}");
             Assert.Equal("Error", (string)failed["Status"]);
             Assert.Empty(Summary(2150, "rolled back")["Table"]);
-            Assert.Contains("mismatch", File.ReadAllText(Directory.GetFiles(Path.Combine(Program.sRoot, "data"), "logs*SydaTor*.txt").Single()));
+            Assert.Contains("mismatch", LogText("logs\\SydaTor{date}.txt"));
         }
 
         [Fact]
         public void RequestsAreAuditedAndAFailedPostIsLogged()
         {
-            string sData = Path.Combine(Program.sRoot, "data");
             string sMarker = "audit" + DateTime.Now.Ticks;
             app.Json("Max/GetFields?iDoctype=2150");
             Saved(Post(1, 0, sMarker));
-            string sAudit = File.ReadAllText(Directory.GetFiles(sData, "logs*RalleLin_Audit_api.log").Single());
+            string sAudit = LogText("logs\\{day}\\RalleLin_Audit_api.log");
             Assert.Contains("Message : 2150", sAudit);
             Assert.Contains(sMarker, sAudit);
 
@@ -178,8 +184,7 @@ namespace CaltaRio.Tests
             Assert.Equal(500, iStatus);
             Assert.Equal("Error", (string)body["Status"]);
             Assert.Equal("An error occurred while processing the transaction.", (string)body["MessageDescription"]);
-            string sLog = File.ReadAllText(Directory.GetFiles(sData, "logs*SydaTor" + DateTime.Now.ToString("yyyyMMdd") + ".txt").Single());
-            Assert.Contains("MaxController\nMethod: Posttransaction", sLog);
+            Assert.Contains("MaxController\nMethod: Posttransaction", LogText("logs\\SydaTor{date}.txt"));
         }
     }
 }
