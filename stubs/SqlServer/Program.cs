@@ -345,9 +345,8 @@ namespace CaltaRio.Stubs.SqlServer
                 {
                     foreach (var p in parameters.Where(p => p.Type.Columns != null))
                         temps.Add(CreateTemp(p.sName.TrimStart('@'), TableTypes[p.Type.sTypeName], (List<object[]>)p.Value));
-                    if (parameters.Count > 0)
-                        foreach (var type in TableTypes.Where(t => !temps.Contains(t.Key, StringComparer.OrdinalIgnoreCase)))
-                            temps.Add(CreateTemp(type.Key, type.Value, new List<object[]>()));
+                    foreach (var type in TableTypes.Where(t => !temps.Contains(t.Key, StringComparer.OrdinalIgnoreCase)))
+                        temps.Add(CreateTemp(type.Key, type.Value, new List<object[]>()));
 
                     using var cmd = db.CreateCommand();
                     cmd.CommandText = sSql;
