@@ -60,7 +60,7 @@ namespace CaltaRio.Tests
         public void LeaveApplicationIsSavedWithItsFileUpdatedAndDeleted()
         {
             string sApp = "{\"iTransId\":%ID%,\"iEmployee\":3,\"iLeaveType\":1,\"sReason\":\"%WHY%\",\"sFromDate\":\"2031-03-02\",\"sToDate\":\"2031-03-03\","
-                + "\"fNoOfDays\":1.5,\"iUser\":3,\"CreatedDate\":\"2031-03-01\",\"Body\":[%DAYS%]}";
+                + "\"fNoOfDays\":1.5,\"sTelephone\":\"\",\"sMob\":\"\",\"sEmail\":\"\",\"sFileName\":\"\",\"iUser\":3,\"CreatedDate\":\"2031-03-01\",\"Body\":[%DAYS%]}";
             string sDays = "{\"sDate\":\"2031-03-02\",\"iHalfDay\":0,\"iType\":\"1\"},{\"sDate\":\"2031-03-03\",\"iHalfDay\":1,\"iType\":\"1\"}";
             int iId = (int)app.Send(HttpMethod.Post, "CaltaRio/PostLeaveApp", LeaveForm(sApp.Replace("%ID%", "0").Replace("%WHY%", "Family").Replace("%DAYS%", sDays), "note.txt")).body;
             Assert.True(iId > 0);
@@ -94,7 +94,7 @@ namespace CaltaRio.Tests
         public void PendingLeaveIsApprovedOnce()
         {
             string sApp = "{\"iTransId\":0,\"iEmployee\":2,\"iLeaveType\":3,\"sReason\":\"Vacation\",\"sFromDate\":\"2033-08-01\",\"sToDate\":\"2033-08-01\","
-                + "\"fNoOfDays\":1,\"iUser\":2,\"Body\":[{\"sDate\":\"2033-08-01\",\"iHalfDay\":0,\"iType\":\"3\"}]}";
+                + "\"fNoOfDays\":1,\"sTelephone\":\"\",\"sMob\":\"\",\"sEmail\":\"\",\"sFileName\":\"\",\"iUser\":2,\"Body\":[{\"sDate\":\"2033-08-01\",\"iHalfDay\":0,\"iType\":\"3\"}]}";
             int iId = (int)app.Send(HttpMethod.Post, "CaltaRio/PostLeaveApp", LeaveForm(sApp)).body;
             Assert.Contains(app.Json("CaltaRio/GetLeaveAppApproval?iUser=1&iType=1"), r => (int)r["iTransId"] == iId);
 

@@ -29,6 +29,7 @@ namespace CaltaRio.Stubs.SqlServer
     {
         public string sName;
         public bool bOutput;
+        public bool bDefault;
         public TypeInfo Type;
         public object Value;
     }
@@ -564,14 +565,19 @@ namespace CaltaRio.Stubs.SqlServer
             var parameters = new List<Param>();
             while (r.BaseStream.Position < r.BaseStream.Length)
             {
-                var p = new Param { sName = ReadBVarChar(r), bOutput = (r.ReadByte() & 0x01) != 0 };
+                var p = new Param { sName = ReadBVarChar(r) };
+                byte bStatus = r.ReadByte();
+                p.bOutput = (bStatus & 0x01) != 0;
+                p.bDefault = (bStatus & 0x02) != 0;   // SqlClient sends a null value as DEFAULT
                 p.Type = ReadType(r);
                 p.Value = ReadValue(r, p.Type);
                 parameters.Add(p);
             }
-            var run = Procedures.TryGetValue(sProc, out string sBody)
-                ? Execute(sBody, parameters)
-                : (null, null, 0, "Could not find stored procedure '" + sProc + "'.");
+            // The procedures here declare no defaults, so a parameter sent as DEFAULT fails as SQL Server's error 201.
+            string sDefault = parameters.FirstOrDefault(p => p.bDefault)?.sName;
+            var run = !Procedures.TryGetValue(sProc, out string sBody) ? (null, null, 0, "Could not find stored procedure '" + sProc + "'.")
+                : sDefault != null ? (null, null, 0, "Procedure or function '" + sProc + "' expects parameter '" + sDefault + "', which was not supplied.")
+                : Execute(sBody, parameters);
             WriteResults(w, run, writer =>
             {
                 writer.Write((byte)0x79);
