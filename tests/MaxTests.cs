@@ -170,6 +170,17 @@ namespace CaltaRio.Tests
         }
 
         [Fact]
+        public void AFailingReadAnswersTheErrorAndLogsItsAction()
+        {
+            var (iStatus, body) = app.Send(System.Net.Http.HttpMethod.Get, "Max/UserLogin?sLoginName=&sPassword=&iType=1");
+            Assert.Equal(500, iStatus);
+            Assert.Equal("Error", (string)body["Status"]);
+            Assert.Contains("expects parameter '@sLoginName', which was not supplied", (string)body["MessageDescription"]);
+            Assert.Contains("MaxController\nMethod: UserLogin\n", LogText("logs\\SydaTor{date}.txt"));
+            Assert.Contains("expects parameter '@sLoginName'", LogText("logs\\{day}\\RalleLin_Exception_UserLogin.log"));
+        }
+
+        [Fact]
         public void RequestsAreAuditedAndAFailedPostIsLogged()
         {
             string sMarker = "audit" + DateTime.Now.Ticks;
