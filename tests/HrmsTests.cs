@@ -85,7 +85,7 @@ namespace CaltaRio.Tests
         public void LeaveApplicationWithoutDaysAnswersTheErrorAndSavesNothing()
         {
             var (iStatus, body) = app.Send(HttpMethod.Post, "CaltaRio/PostLeaveApp", LeaveForm("{\"iTransId\":0,\"iEmployee\":2,\"sFromDate\":\"2032-05-05\"}"));
-            Assert.Equal(200, iStatus);
+            Assert.Equal(500, iStatus);
             Assert.Equal("Object reference not set to an instance of an object", ((string)body).TrimEnd('.'));
             Assert.Empty(app.Json("CaltaRio/GetLeaveApp?iTransId=0&iYear=2032&iEmployee=2&iUser=2&iType=1")["Table"]);
         }

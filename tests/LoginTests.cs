@@ -1,3 +1,5 @@
+using System.Net.Http;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -13,14 +15,19 @@ namespace CaltaRio.Tests
             this.app = app;
         }
 
+        private static string Credentials(string sLoginName, string sPassword)
+        {
+            return "{\"sLoginName\":\"" + sLoginName + "\",\"sPassword\":\"" + sPassword + "\",\"iType\":1}";
+        }
+
         [Fact]
         public void SeededUserLogsInAndWrongPasswordIsRefused()
         {
-            var ok = JObject.Parse(app.Get("CaltaRio/UserLogin1?sLoginName=admin&sPassword=admin@123&iType=1"));
+            var ok = app.Post("CaltaRio/UserLogin1", Credentials("admin", "admin@123"));
             Assert.Equal("Success", (string)ok["Status"]);
             Assert.Equal("Administrator", (string)JArray.Parse((string)ok["ResultData"])[0]["sName"]);
 
-            var refused = JObject.Parse(app.Get("CaltaRio/UserLogin1?sLoginName=admin&sPassword=wrong&iType=1"));
+            var refused = app.Post("CaltaRio/UserLogin1", Credentials("admin", "wrong"));
             Assert.Equal("Failure", (string)refused["Status"]);
             Assert.Equal("Incorrect Username or Password", (string)refused["MessageDescription"]);
             Assert.Empty(JArray.Parse((string)refused["ResultData"]));
@@ -29,11 +36,28 @@ namespace CaltaRio.Tests
         [Fact]
         public void BothControllersLogInTheSameUser()
         {
-            var hrms = JArray.Parse(app.Get("CaltaRio/UserLogin?sLoginName=jthomas&sPassword=jt@2024&iType=1"));
-            var max = JObject.Parse(app.Get("Max/UserLogin?sLoginName=jthomas&sPassword=jt@2024&iType=1"));
+            var hrms = (JArray)app.Post("CaltaRio/UserLogin", Credentials("jthomas", "jt@2024"));
+            var max = app.Post("Max/UserLogin", Credentials("jthomas", "jt@2024"));
             Assert.Equal(2, (int)hrms[0]["iUserId"]);
             Assert.Equal("Success", (string)max["Status"]);
             Assert.Equal(hrms.ToString(), JArray.Parse((string)max["ResultData"]).ToString());
+        }
+
+        [Fact]
+        public void CredentialsInTheUrlAreRefused()
+        {
+            foreach (string sUrl in new[] { "CaltaRio/UserLogin", "CaltaRio/UserLogin1", "Max/UserLogin" })
+                Assert.Equal(405, app.Send(HttpMethod.Get, sUrl + "?sLoginName=admin&sPassword=admin@123&iType=1").iStatus);
+        }
+
+        [Fact]
+        public void AFailingLoginAnswersAPlainErrorAndLogsTheDetails()
+        {
+            var (iStatus, body) = app.Send(HttpMethod.Post, "CaltaRio/UserLogin1", new StringContent("{\"iType\":1}", Encoding.UTF8, "application/json"));
+            Assert.Equal(500, iStatus);
+            Assert.Equal("Error", (string)body["Status"]);
+            Assert.Equal("An error occurred while processing the request.", (string)body["MessageDescription"]);
+            Assert.Contains("HRMSController\nMethod: UserLogin1\n", MaxTests.LogText("logs\\SydaTor{date}.txt"));
         }
     }
 }

@@ -31,7 +31,7 @@ namespace CaltaRio.Tests
         }
 
         /// <summary>Today's log file: Log.cs joins its folders with backslashes, which here are part of one file name.</summary>
-        private static string LogText(string sName)
+        internal static string LogText(string sName)
         {
             var now = DateTime.Now;
             return File.ReadAllText(Path.Combine(Program.sRoot, "data", sName.Replace("{day}", $"{now.Year}\\{now.Month}\\{now.Day}").Replace("{date}", now.ToString("yyyyMMdd"))));
@@ -73,7 +73,7 @@ namespace CaltaRio.Tests
         [Fact]
         public void EveryFamilySavesUnderTheOriginalCode()
         {
-            foreach (int iDoctype in new[] { 1, 2150, 3, 4010, 6010, 5010, 7010, 8010, 9010 })
+            foreach (int iDoctype in new[] { 1, 2150, 3, 4010, 6010, 5010, 7010, 8010, 9010, 4000 })
             {
                 var saved = Post(iDoctype, 0, "family" + iDoctype);
                 Assert.Equal("Inserted successfully", (string)saved["MessageDescription"]);
@@ -81,6 +81,9 @@ namespace CaltaRio.Tests
                 Assert.Equal(Saved(saved), (int)row["iTransId"]);
                 Assert.Equal((string)Result(saved)["Table"][0]["sDocNo"], (string)row["sDocNo"]);
             }
+            var unknown = Post(6, 0, "no family");
+            Assert.Equal("Failure", (string)unknown["Status"]);
+            Assert.Equal("Unknown document type", (string)unknown["MessageDescription"]);
         }
 
         [Fact]
@@ -172,10 +175,11 @@ namespace CaltaRio.Tests
         [Fact]
         public void AFailingReadAnswersTheErrorAndLogsItsAction()
         {
-            var (iStatus, body) = app.Send(System.Net.Http.HttpMethod.Get, "Max/UserLogin?sLoginName=&sPassword=&iType=1");
+            var (iStatus, body) = app.Send(System.Net.Http.HttpMethod.Post, "Max/UserLogin",
+                new System.Net.Http.StringContent("{\"iType\":1}", System.Text.Encoding.UTF8, "application/json"));
             Assert.Equal(500, iStatus);
             Assert.Equal("Error", (string)body["Status"]);
-            Assert.Contains("expects parameter '@sLoginName', which was not supplied", (string)body["MessageDescription"]);
+            Assert.Equal("An error occurred while processing the request.", (string)body["MessageDescription"]);
             Assert.Contains("MaxController\nMethod: UserLogin\n", LogText("logs\\SydaTor{date}.txt"));
             Assert.Contains("expects parameter '@sLoginName'", LogText("logs\\{day}\\RalleLin_Exception_UserLogin.log"));
         }

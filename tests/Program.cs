@@ -95,11 +95,11 @@ namespace CaltaRio.Tests
         public void DocsAndPageListTheActionsOfBothControllers()
         {
             var paths = JObject.Parse(app.Get("swagger/docs/v1"))["paths"];
-            Assert.Equal("Login", (string)paths["/CaltaRio/UserLogin"]["get"]["tags"][0]);
+            Assert.Equal("Login", (string)paths["/CaltaRio/UserLogin"]["post"]["tags"][0]);
             Assert.Equal("Max", (string)paths["/Max/PostTransaction"]["post"]["tags"][0]);
             Assert.Equal("body", (string)paths["/Max/PostTransaction"]["post"]["parameters"][0]["in"]);
             string sPage = app.Get("swagger");
-            Assert.Contains("GET /CaltaRio/UserLogin<", sPage);
+            Assert.Contains("POST /CaltaRio/UserLogin<", sPage);
             Assert.Contains("POST /Max/PostTransaction<", sPage);
         }
     }

@@ -32,16 +32,16 @@ namespace CaltaRio.Controllers
         APIResponse response = new APIResponse();
 
         [SwaggerOperation(Tags = new[] { "Login" })]
-        [HttpGet, Route("CaltaRio/UserLogin")]
-        public IHttpActionResult UserLogin(string sLoginName, string sPassword, int iType)
+        [HttpPost, Route("CaltaRio/UserLogin")]
+        public IHttpActionResult UserLogin([FromBody] Login obj)
         {
             try
             {
                 cmdData = new SqlCommand("xsp_s_UserLogin");
                 cmdData.CommandType = CommandType.StoredProcedure;
-                cmdData.Parameters.AddWithValue("@sLoginName", sLoginName);
-                cmdData.Parameters.AddWithValue("@sPassword", sPassword);
-                cmdData.Parameters.AddWithValue("@iType", iType);
+                cmdData.Parameters.AddWithValue("@sLoginName", obj.sLoginName);
+                cmdData.Parameters.AddWithValue("@sPassword", obj.sPassword);
+                cmdData.Parameters.AddWithValue("@iType", obj.iType);
                 cmdData.Connection = conn;
 
                 dataAdapter = new SqlDataAdapter(cmdData);
@@ -57,21 +57,21 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
         [SwaggerOperation(Tags = new[] { "Login" })]
-        [HttpGet, Route("CaltaRio/UserLogin1")]
-        public HttpResponseMessage UserLogin1(string sLoginName, string sPassword, int iType)
+        [HttpPost, Route("CaltaRio/UserLogin1")]
+        public HttpResponseMessage UserLogin1([FromBody] Login obj)
         {
             try
             {
                 cmdData = new SqlCommand("xsp_s_UserLogin");
                 cmdData.CommandType = CommandType.StoredProcedure;
-                cmdData.Parameters.AddWithValue("@sLoginName", sLoginName);
-                cmdData.Parameters.AddWithValue("@sPassword", sPassword);
-                cmdData.Parameters.AddWithValue("@iType", iType);
+                cmdData.Parameters.AddWithValue("@sLoginName", obj.sLoginName);
+                cmdData.Parameters.AddWithValue("@sPassword", obj.sPassword);
+                cmdData.Parameters.AddWithValue("@iType", obj.iType);
                 cmdData.Connection = conn;
 
                 dataAdapter = new SqlDataAdapter(cmdData);
@@ -96,8 +96,9 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
+                l.CreateLog(GetType().Name + "\nMethod: " + ControllerContext.RouteData.Values["action"] + "\n" + ex.ToString());
                 return responseMsg;
             }
         }
@@ -122,7 +123,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -159,7 +160,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -184,7 +185,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -210,7 +211,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -232,7 +233,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -256,7 +257,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -351,7 +352,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -387,7 +388,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -423,7 +424,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -450,7 +451,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -474,7 +475,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -520,7 +521,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -557,7 +558,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -592,7 +593,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -621,7 +622,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -660,7 +661,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -707,7 +708,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -739,7 +740,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -779,7 +780,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -805,7 +806,11 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
+            }
+            finally
+            {
+                conn.Close();
             }
         }
 
@@ -833,7 +838,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 
@@ -857,7 +862,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
 

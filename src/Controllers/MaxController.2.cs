@@ -21,12 +21,6 @@ namespace CaltaRio.Controllers
         [Route("Max/PostTransaction")]
         public HttpResponseMessage PostTransaction([FromBody] dynamic obj)
         {
-            // The caller's own document code is read once, before the remapping below. That
-            // untouched value is what later goes to the procedures as @iDocType, so they still see
-            // the detailed code. This line runs outside the try block, so a missing or non-numeric
-            // iDoctype fails here and never reaches the error response at the end.
-            int iDocType = obj.iDoctype;
-
             // The audit entry is written before any processing, so the full raw payload is logged
             // even for requests that fail later. It also sits outside the try block, so a failure
             // while logging is not turned into the error response below.
@@ -37,37 +31,41 @@ namespace CaltaRio.Controllers
 
             try
             {
+                // The caller's own document code is read once, before the remapping below. That
+                // untouched value is what later goes to the procedures as @iDocType, so they still see
+                // the detailed code. A missing or non-numeric iDoctype fails here and ends in the
+                // catch block.
+                int iDocType = obj.iDoctype;
+
                 #region Parameter Assignment
 
                 // The incoming detailed code is folded into a family code that picks the branch
                 // below. Only the branch test uses the folded value; the procedures get the
                 // original. For example, 2150 becomes 2, 4010 and 6010 both become 4, 5010 becomes
-                // 5, 7010 becomes 7, and 8010 and 9010 both become 8. The 2000 range includes 2000
-                // itself, but every other range is exclusive at both ends. So exact values such as
-                // 4000, 5000, 6000, 7000, 8000 and 9000 fall through unchanged. Codes outside
-                // every range, such as 1 or 3, also keep their value and choose their branch
-                // directly.
+                // 5, 7010 becomes 7, and 8010 and 9010 both become 8. Each range includes its
+                // start, such as 4000, and excludes its end. Codes outside every range, such as 1
+                // or 3, keep their value and choose their branch directly.
                 if (iDocType >= 2000 && iDocType < 3000)
                 {
                     obj.iDoctype = 2;
                 }
 
-                else if ((iDocType > 4000 && iDocType < 5000) || (iDocType > 6000 && iDocType < 7000))
+                else if ((iDocType >= 4000 && iDocType < 5000) || (iDocType >= 6000 && iDocType < 7000))
                 {
                     obj.iDoctype = 4;
                 }
 
-                else if (iDocType > 5000 && iDocType < 6000)
+                else if (iDocType >= 5000 && iDocType < 6000)
                 {
                     obj.iDoctype = 5;
                 }
 
-                else if (iDocType > 7000 && iDocType < 8000)
+                else if (iDocType >= 7000 && iDocType < 8000)
                 {
                     obj.iDoctype = 7;
                 }
 
-                else if ((iDocType > 8000 && iDocType < 9000) || (iDocType > 9000 && iDocType < 10000))
+                else if ((iDocType >= 8000 && iDocType < 9000) || (iDocType >= 9000 && iDocType < 10000))
                 {
                     obj.iDoctype = 8;
                 }
@@ -729,13 +727,17 @@ namespace CaltaRio.Controllers
                         }
                     }
                 }
+                else
+                {
+                    // A code that matches no branch, such as 6, calls no procedure and is rejected.
+                    response.Status = "Failure";
+                    response.MessageDescription = "Unknown document type";
+                    responseMsg = Request.CreateResponse(HttpStatusCode.BadRequest, response);
+                }
 
 
 
 
-                // A code that matches no branch, such as 6 or an exact boundary value like 4000,
-                // reaches this point without calling any procedure. The value returned is whatever
-                // responseMsg already holds.
                 return responseMsg;
             }
             catch (Exception ex)

@@ -79,7 +79,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
@@ -123,7 +123,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
@@ -177,7 +177,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
@@ -220,26 +220,30 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
+            finally
+            {
+                conn.Close();
+            }
         }
 
         [SwaggerOperation(Tags = new[] { "Max" })]
-        [HttpGet]
+        [HttpPost]
         [Route("Max/UserLogin")]
-        public HttpResponseMessage UserLogin(string sLoginName, string sPassword, int iType)
+        public HttpResponseMessage UserLogin([FromBody] Login obj)
     {
 		try
         {           
             cmdData = new SqlCommand(@"xsp_s_UserLogin");
             cmdData.CommandType = CommandType.StoredProcedure;
-            cmdData.Parameters.AddWithValue("@sLoginName", sLoginName);
-            cmdData.Parameters.AddWithValue("@sPassword", sPassword);
-            cmdData.Parameters.AddWithValue("@iType", iType);
+            cmdData.Parameters.AddWithValue("@sLoginName", obj.sLoginName);
+            cmdData.Parameters.AddWithValue("@sPassword", obj.sPassword);
+            cmdData.Parameters.AddWithValue("@iType", obj.iType);
             cmdData.Connection = conn;
             dataAdapter = new SqlDataAdapter(cmdData);
             dt = new DataTable();
@@ -264,7 +268,7 @@ namespace CaltaRio.Controllers
         {
 			l.LogAudit(ex.ToString(), ControllerContext.RouteData.Values["action"].ToString(), Convert.ToInt32(UserResponseActions.EXCEPTION));
 			response.Status = "Error";
-			response.MessageDescription = ex.ToString();
+			response.MessageDescription = "An error occurred while processing the request.";
 			responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 			string action = ControllerContext.RouteData.Values["action"].ToString();
 			l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
@@ -316,7 +320,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
@@ -361,7 +365,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
@@ -395,7 +399,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 l.LogAudit(ex.ToString(), ControllerContext.RouteData.Values["action"].ToString(), Convert.ToInt32(UserResponseActions.EXCEPTION));
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
     #endregion Related Transactions
@@ -442,7 +446,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
@@ -485,7 +489,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
@@ -531,7 +535,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 response.Status = "Error";
-                response.MessageDescription = ex.ToString();
+                response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());

@@ -96,7 +96,7 @@ namespace CaltaRio.Controllers
             {
                 String str = ControllerContext.RouteData.Values["action"].ToString();
                 l.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
-                return Ok(ex.Message);
+                return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
         #endregion

@@ -89,24 +89,26 @@ namespace CaltaRio.Logs
             try
             {
                 string SLog = System.Configuration.ConfigurationManager.AppSettings["logpath"].ToString();
+                // One reading of the clock, so the folders made and the path returned name the same day.
+                DateTime dtNow = DateTime.Now;
                 if (!Directory.Exists(SLog))
                 {
                     Directory.CreateDirectory(SLog);
                 }
 
-                if (!Directory.Exists(SLog + @"\" + DateTime.Now.Year.ToString()))
+                if (!Directory.Exists(SLog + @"\" + dtNow.Year.ToString()))
                 {
-                    Directory.CreateDirectory(SLog + @"\" + DateTime.Now.Year.ToString());
+                    Directory.CreateDirectory(SLog + @"\" + dtNow.Year.ToString());
                 }
-                if (!Directory.Exists(SLog + @"\" + DateTime.Now.Year.ToString() + @"\" + DateTime.Now.Month.ToString()))
+                if (!Directory.Exists(SLog + @"\" + dtNow.Year.ToString() + @"\" + dtNow.Month.ToString()))
                 {
-                    Directory.CreateDirectory(SLog + @"\" + DateTime.Now.Year.ToString() + @"\" + DateTime.Now.Month.ToString());
+                    Directory.CreateDirectory(SLog + @"\" + dtNow.Year.ToString() + @"\" + dtNow.Month.ToString());
                 }
-                if (!Directory.Exists(SLog + @"\" + DateTime.Now.Year.ToString() + @"\" + DateTime.Now.Month.ToString() + @"\" + DateTime.Now.Day.ToString()))
+                if (!Directory.Exists(SLog + @"\" + dtNow.Year.ToString() + @"\" + dtNow.Month.ToString() + @"\" + dtNow.Day.ToString()))
                 {
-                    Directory.CreateDirectory(SLog + @"\" + DateTime.Now.Year.ToString() + @"\" + DateTime.Now.Month.ToString() + @"\" + DateTime.Now.Day.ToString());
+                    Directory.CreateDirectory(SLog + @"\" + dtNow.Year.ToString() + @"\" + dtNow.Month.ToString() + @"\" + dtNow.Day.ToString());
                 }
-                return SLog + @"\" + DateTime.Now.Year.ToString() + @"\" + DateTime.Now.Month.ToString() + @"\" + DateTime.Now.Day.ToString();
+                return SLog + @"\" + dtNow.Year.ToString() + @"\" + dtNow.Month.ToString() + @"\" + dtNow.Day.ToString();
             }
             catch (Exception ex)
             {
