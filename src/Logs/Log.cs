@@ -60,13 +60,13 @@ namespace CaltaRio.Logs
         public void CreateLog(string logMessage)
         {
             // Read outside the try, so a missing logpath setting throws to the caller.
-            string LogDirey = System.Configuration.ConfigurationManager.AppSettings["logpath"].ToString();
+            string LogDirectory = System.Configuration.ConfigurationManager.AppSettings["logpath"].ToString();
             try
             {
-                string logTextical = "SydaTor";
+                string logPrefix = "SydaTor";
                 string datetime = DateTime.Now.Date.ToString("yyyyMMdd");
-                string logdate = logTextical + datetime;
-                FileInfo file = new FileInfo(LogDirey + "\\" + logdate + ".txt");
+                string logdate = logPrefix + datetime;
+                FileInfo file = new FileInfo(LogDirectory + "\\" + logdate + ".txt");
                 using (StreamWriter write = file.AppendText())
                 {
                     write.Write("\r\n\n" + "---------------------------------------------------------------" + "\n\n" + "Log Entry : ");
