@@ -17,7 +17,7 @@ namespace CaltaRio.Controllers
 {
     public class HRMSController : ApiController
     {
-        Log l = new Log();
+        Log log = new Log();
 
         public SqlCommand cmdData = new SqlCommand();
         public SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["sqlConString"].ConnectionString);
@@ -98,7 +98,7 @@ namespace CaltaRio.Controllers
                 response.Status = "Error";
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
-                l.CreateLog(GetType().Name + "\nMethod: " + ControllerContext.RouteData.Values["action"] + "\n" + ex.ToString());
+                log.CreateLog(GetType().Name + "\nMethod: " + ControllerContext.RouteData.Values["action"] + "\n" + ex.ToString());
                 return responseMsg;
             }
         }

@@ -26,7 +26,7 @@ namespace CaltaRio.Controllers
             // while logging is not turned into the error response below.
             if (AuditEnabled == 1)
             {
-                l.LogAudit(JsonConvert.SerializeObject(obj), "api", 1);
+                log.LogAudit(JsonConvert.SerializeObject(obj), "api", 1);
             }
 
             try
@@ -753,7 +753,7 @@ namespace CaltaRio.Controllers
                 // The full exception text, including the stack trace, is written with the
                 // controller name so a failing request can be traced. The request payload itself
                 // is logged only by the audit entry at the top, and only when auditing is enabled.
-                l.CreateLog(this.GetType().Name + "\nMethod: Posttransaction" + " \n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: Posttransaction" + " \n" + ex.ToString());
 
                 return responseMsg;
             }

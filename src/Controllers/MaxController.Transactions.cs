@@ -17,7 +17,7 @@ namespace CaltaRio.Controllers
 {
     public partial class MaxController : ApiController
     {
-        private Log l = new Log();
+        private Log log = new Log();
         public SqlCommand cmdData = new SqlCommand();
         public SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["sqlConStringMax"].ConnectionString);
         public SqlDataAdapter dataAdapter = new SqlDataAdapter();
@@ -82,7 +82,7 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
         }
@@ -126,7 +126,7 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
         }
@@ -180,7 +180,7 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
         }
@@ -223,7 +223,7 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
             finally
@@ -266,12 +266,12 @@ namespace CaltaRio.Controllers
         }
         catch (Exception ex)
         {
-			l.LogAudit(ex.ToString(), ControllerContext.RouteData.Values["action"].ToString(), Convert.ToInt32(UserResponseActions.EXCEPTION));
+			log.LogAudit(ex.ToString(), ControllerContext.RouteData.Values["action"].ToString(), Convert.ToInt32(UserResponseActions.EXCEPTION));
 			response.Status = "Error";
 			response.MessageDescription = "An error occurred while processing the request.";
 			responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 			string action = ControllerContext.RouteData.Values["action"].ToString();
-			l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+			log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
 			return responseMsg;
 			
         }
@@ -323,7 +323,7 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
         }
@@ -368,7 +368,7 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
         }
@@ -398,7 +398,7 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                l.LogAudit(ex.ToString(), ControllerContext.RouteData.Values["action"].ToString(), Convert.ToInt32(UserResponseActions.EXCEPTION));
+                log.LogAudit(ex.ToString(), ControllerContext.RouteData.Values["action"].ToString(), Convert.ToInt32(UserResponseActions.EXCEPTION));
                 return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
@@ -449,7 +449,7 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
         }
@@ -492,7 +492,7 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
         }
@@ -538,7 +538,7 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = "An error occurred while processing the request.";
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
                 string action = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
+                log.CreateLog(this.GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return responseMsg;
             }
         }

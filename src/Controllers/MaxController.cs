@@ -25,7 +25,7 @@ namespace CaltaRio.Controllers
         {
             if (AuditEnabled == 1)
             {
-                l.LogAudit(iDoctype.ToString(), "api", 1);
+                log.LogAudit(iDoctype.ToString(), "api", 1);
             }
 
             try
@@ -61,7 +61,7 @@ namespace CaltaRio.Controllers
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
                 string str = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -95,7 +95,7 @@ namespace CaltaRio.Controllers
             catch (Exception ex)
             {
                 String str = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
                 return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
@@ -139,7 +139,7 @@ namespace CaltaRio.Controllers
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
                 String str = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -183,7 +183,7 @@ namespace CaltaRio.Controllers
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
                 String str = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -232,7 +232,7 @@ namespace CaltaRio.Controllers
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
                 String str = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -282,7 +282,7 @@ namespace CaltaRio.Controllers
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
                 String str = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -329,7 +329,7 @@ namespace CaltaRio.Controllers
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
                 String str = ControllerContext.RouteData.Values["action"].ToString();
-                l.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
 
                 return responseMsg;
             }
