@@ -60,8 +60,8 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = ex.Message;
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
-                string str = ControllerContext.RouteData.Values["action"].ToString();
-                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                string action = ControllerContext.RouteData.Values["action"].ToString();
+                log.CreateLog(GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -94,8 +94,8 @@ namespace CaltaRio.Controllers
             }
             catch (Exception ex)
             {
-                String str = ControllerContext.RouteData.Values["action"].ToString();
-                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                String action = ControllerContext.RouteData.Values["action"].ToString();
+                log.CreateLog(GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
                 return Content(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
@@ -138,8 +138,8 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = ex.Message;
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
-                String str = ControllerContext.RouteData.Values["action"].ToString();
-                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                String action = ControllerContext.RouteData.Values["action"].ToString();
+                log.CreateLog(GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -182,8 +182,8 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = ex.Message;
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
-                String str = ControllerContext.RouteData.Values["action"].ToString();
-                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                String action = ControllerContext.RouteData.Values["action"].ToString();
+                log.CreateLog(GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -231,8 +231,8 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = ex.Message;
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
-                String str = ControllerContext.RouteData.Values["action"].ToString();
-                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                String action = ControllerContext.RouteData.Values["action"].ToString();
+                log.CreateLog(GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -281,8 +281,8 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = ex.Message;
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
-                String str = ControllerContext.RouteData.Values["action"].ToString();
-                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                String action = ControllerContext.RouteData.Values["action"].ToString();
+                log.CreateLog(GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
 
                 return responseMsg;
             }
@@ -328,8 +328,8 @@ namespace CaltaRio.Controllers
                 response.MessageDescription = ex.Message;
                 responseMsg = Request.CreateResponse(HttpStatusCode.InternalServerError, response);
 
-                String str = ControllerContext.RouteData.Values["action"].ToString();
-                log.CreateLog(GetType().Name + "\nMethod: " + str + "\n" + ex.ToString());
+                String action = ControllerContext.RouteData.Values["action"].ToString();
+                log.CreateLog(GetType().Name + "\nMethod: " + action + "\n" + ex.ToString());
 
                 return responseMsg;
             }
