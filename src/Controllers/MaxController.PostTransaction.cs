@@ -73,14 +73,12 @@ namespace CaltaRio.Controllers
                 // Header and Body are always converted, unlike the optional sections below. A
                 // request without them fails during conversion or when the table-valued parameter
                 // is sent, and ends in the catch block.
-                DataTable TransInsert = new DataTable();
                 // The dynamic JSON is serialized and read back as a DataTable. Column names and
                 // types therefore come from the JSON property names and the first row's values,
                 // not from the database type. Column order is corrected later by SetColumnsOrder.
-                TransInsert = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj.Header));
+                DataTable TransInsert = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj.Header));
 
-                DataTable TransBodyInsert = new DataTable();
-                TransBodyInsert = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj.Body));
+                DataTable TransBodyInsert = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj.Body));
 
                 DataTable TransBodyBatchInsert = new DataTable();
 
@@ -172,7 +170,6 @@ namespace CaltaRio.Controllers
                 // are included.
                 if (obj.iDoctype == 1)
                 {
-                    ds = new DataSet();
                     // This reads the column list of the user-defined table type from the database
                     // on every request. A column added to or removed from the type is then picked
                     // up here without a code change.
@@ -183,7 +180,6 @@ namespace CaltaRio.Controllers
                     // columns are rearranged to the type's column order before binding.
                     TransInsert = DataTableExtension.SetColumnsOrder(TransInsert, ds.Tables[0]);
 
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_TransBody')");
 
                     TransBodyInsert = DataTableExtension.SetColumnsOrder(TransBodyInsert, ds.Tables[0]);
@@ -276,14 +272,12 @@ namespace CaltaRio.Controllers
                 }
                 else if (obj.iDoctype == 2)
                 {
-                    ds = new DataSet();
                     // The purchase header and body use their own table types. Their column layouts
                     // can differ from the generic t_type_Trans and t_type_TransBody.
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_Trans_Purchase')");
 
                     TransInsert = DataTableExtension.SetColumnsOrder(TransInsert, ds.Tables[0]);
 
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_TransBody_Purchase')");
 
                     TransBodyInsert = DataTableExtension.SetColumnsOrder(TransBodyInsert, ds.Tables[0]);
@@ -354,12 +348,10 @@ namespace CaltaRio.Controllers
                 }
                 else if (obj.iDoctype == 3)
                 {
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_Trans_Sales')");
 
                     TransInsert = DataTableExtension.SetColumnsOrder(TransInsert, ds.Tables[0]);
 
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_TransBody_Sales')");
 
                     TransBodyInsert = DataTableExtension.SetColumnsOrder(TransBodyInsert, ds.Tables[0]);
@@ -430,12 +422,10 @@ namespace CaltaRio.Controllers
                 }
                 else if (obj.iDoctype == 4)
                 {
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_Trans_Payment')");
 
                     TransInsert = DataTableExtension.SetColumnsOrder(TransInsert, ds.Tables[0]);
 
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_TransBody_Payment')");
 
                     TransBodyInsert = DataTableExtension.SetColumnsOrder(TransBodyInsert, ds.Tables[0]);
@@ -504,7 +494,6 @@ namespace CaltaRio.Controllers
                 }
                 else if (obj.iDoctype == 5)
                 {
-                    ds = new DataSet();
                     // Receipts reuse the payment table types for the header and body, so the
                     // column order comes from t_type_Trans_Payment and t_type_TransBody_Payment.
                     // Only the parameter names and the procedure are receipt-specific.
@@ -512,7 +501,6 @@ namespace CaltaRio.Controllers
 
                     TransInsert = DataTableExtension.SetColumnsOrder(TransInsert, ds.Tables[0]);
 
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_TransBody_Payment')");
 
                     TransBodyInsert = DataTableExtension.SetColumnsOrder(TransBodyInsert, ds.Tables[0]);
@@ -581,12 +569,10 @@ namespace CaltaRio.Controllers
                 }
                 else if (obj.iDoctype == 7)
                 {
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_Trans_OpeningStock')");
 
                     TransInsert = DataTableExtension.SetColumnsOrder(TransInsert, ds.Tables[0]);
 
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_TransBody_OpeningStock')");
 
                     TransBodyInsert = DataTableExtension.SetColumnsOrder(TransBodyInsert, ds.Tables[0]);
@@ -655,12 +641,10 @@ namespace CaltaRio.Controllers
                 }
                 else if (obj.iDoctype == 8)
                 {
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_Trans_Stock')");
 
                     TransInsert = DataTableExtension.SetColumnsOrder(TransInsert, ds.Tables[0]);
 
-                    ds = new DataSet();
                     ds = DataTableExtension.GetColumnName("SELECT name FROM sys.columns WHERE object_id IN(SELECT type_table_object_id FROM sys.table_types WHERE name = 't_type_TransBody_Stock')");
 
                     TransBodyInsert = DataTableExtension.SetColumnsOrder(TransBodyInsert, ds.Tables[0]);
