@@ -85,7 +85,7 @@ namespace CaltaRio.Controllers
                 // These flags mark optional sections as absent. They start as true and become
                 // false only when the section is present and has at least one element. A missing
                 // property, a null and an empty array are all treated the same way.
-                Boolean @param_TransBodyBatch_NULL = true;
+                Boolean param_TransBodyBatch_NULL = true;
 
                 // The count check keeps an empty array out of DataTable conversion, so the table
                 // stays empty and the section counts as absent.
@@ -95,13 +95,13 @@ namespace CaltaRio.Controllers
                     {
                         TransBodyBatchInsert = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj.Batch));
 
-                        @param_TransBodyBatch_NULL = false;
+                        param_TransBodyBatch_NULL = false;
                     }
                 }
 
                 DataTable InvInputsInsert = new DataTable();
 
-                Boolean @param_InvInputs_NULL = true;
+                Boolean param_InvInputs_NULL = true;
                 
                 if(obj.InvInputs != null)
                 {
@@ -109,14 +109,14 @@ namespace CaltaRio.Controllers
                     {
                         InvInputsInsert = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj.InvInputs));
 
-                        @param_InvInputs_NULL = false;
+                        param_InvInputs_NULL = false;
                     }
                 }
                 
 
                 DataTable AttachInsert = new DataTable();
 
-                Boolean @param_Attach_NULL = true;
+                Boolean param_Attach_NULL = true;
 
                 if(obj.Attachment != null)
                 {
@@ -124,7 +124,7 @@ namespace CaltaRio.Controllers
                     {
                         AttachInsert = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj.Attachment));
 
-                        @param_Attach_NULL = false;
+                        param_Attach_NULL = false;
                     }
                 }
 
@@ -132,7 +132,7 @@ namespace CaltaRio.Controllers
                 // parameter.
                 DataTable AdjustInsert = new DataTable();
 
-                Boolean @param_Adjust_NULL = true;
+                Boolean param_Adjust_NULL = true;
 
                 if (obj.Ref != null)
                 {
@@ -140,7 +140,7 @@ namespace CaltaRio.Controllers
                     {
                         AdjustInsert = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj.Ref));
 
-                        @param_Adjust_NULL = false;
+                        param_Adjust_NULL = false;
                     }
                 }
 
@@ -148,7 +148,7 @@ namespace CaltaRio.Controllers
                 // types 2, 3, 4, 5, 7 and 8 pass it to a procedure.
                 DataTable FooterInsert = new DataTable();
 
-                Boolean @param_Footer_NULL = true;
+                Boolean param_Footer_NULL = true;
 
                 if(obj.Footer != null)
                 {
@@ -156,7 +156,7 @@ namespace CaltaRio.Controllers
                     {
                         FooterInsert = JsonConvert.DeserializeObject<DataTable>(JsonConvert.SerializeObject(obj.Footer));
 
-                        @param_Footer_NULL = false;
+                        param_Footer_NULL = false;
                     }
                 }
 
@@ -194,10 +194,10 @@ namespace CaltaRio.Controllers
                             {
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Trans", TypeName = "[dbo].[t_type_Trans]", Value = TransInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBody", TypeName = "[dbo].[t_type_TransBody]", Value = TransBodyInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBodyBatch", TypeName = "[dbo].[t_type_TransBodyBatch]", IsNullable = @param_TransBodyBatch_NULL, Value =TransBodyBatchInsert == null ? Convert.DBNull : TransBodyBatchInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_InvInputs", TypeName = "[dbo].[t_type_InvInputs]",IsNullable = @param_InvInputs_NULL, Value = InvInputsInsert == null ? Convert.DBNull : InvInputsInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = @param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = @param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBodyBatch", TypeName = "[dbo].[t_type_TransBodyBatch]", IsNullable = param_TransBodyBatch_NULL, Value =TransBodyBatchInsert == null ? Convert.DBNull : TransBodyBatchInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_InvInputs", TypeName = "[dbo].[t_type_InvInputs]",IsNullable = param_InvInputs_NULL, Value = InvInputsInsert == null ? Convert.DBNull : InvInputsInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
                             };
 
                     using (SqlConnection sqlCon = new SqlConnection(strConnection))
@@ -286,12 +286,12 @@ namespace CaltaRio.Controllers
                             {
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Trans_Purchase", TypeName = "[dbo].[t_type_Trans_Purchase]", Value = TransInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBody_Purchase", TypeName = "[dbo].[t_type_TransBody_Purchase]", Value = TransBodyInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBodyBatch", TypeName = "[dbo].[t_type_TransBodyBatch]", IsNullable = @param_TransBodyBatch_NULL, Value =TransBodyBatchInsert == null ? Convert.DBNull : TransBodyBatchInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_InvInputs", TypeName = "[dbo].[t_type_InvInputs]",IsNullable = @param_InvInputs_NULL, Value = InvInputsInsert == null ? Convert.DBNull : InvInputsInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = @param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBodyBatch", TypeName = "[dbo].[t_type_TransBodyBatch]", IsNullable = param_TransBodyBatch_NULL, Value =TransBodyBatchInsert == null ? Convert.DBNull : TransBodyBatchInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_InvInputs", TypeName = "[dbo].[t_type_InvInputs]",IsNullable = param_InvInputs_NULL, Value = InvInputsInsert == null ? Convert.DBNull : InvInputsInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Int, Direction = ParameterDirection.Input, ParameterName = "@iDocType", Value = iDocType},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = @param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = @param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
                             };
 
                     using (SqlConnection sqlCon = new SqlConnection(strConnection))
@@ -360,12 +360,12 @@ namespace CaltaRio.Controllers
                             {
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Trans_Sales", TypeName = "[dbo].[t_type_Trans_Sales]", Value = TransInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBody_Sales", TypeName = "[dbo].[t_type_TransBody_Sales]", Value = TransBodyInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBodyBatch", TypeName = "[dbo].[t_type_TransBodyBatch]", IsNullable = @param_TransBodyBatch_NULL, Value =TransBodyBatchInsert == null ? Convert.DBNull : TransBodyBatchInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_InvInputs", TypeName = "[dbo].[t_type_InvInputs]",IsNullable = @param_InvInputs_NULL, Value = InvInputsInsert == null ? Convert.DBNull : InvInputsInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = @param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBodyBatch", TypeName = "[dbo].[t_type_TransBodyBatch]", IsNullable = param_TransBodyBatch_NULL, Value =TransBodyBatchInsert == null ? Convert.DBNull : TransBodyBatchInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_InvInputs", TypeName = "[dbo].[t_type_InvInputs]",IsNullable = param_InvInputs_NULL, Value = InvInputsInsert == null ? Convert.DBNull : InvInputsInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Int, Direction = ParameterDirection.Input, ParameterName = "@iDocType", Value = iDocType},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = @param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = @param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
                             };
 
                     using (SqlConnection sqlCon = new SqlConnection(strConnection))
@@ -434,10 +434,10 @@ namespace CaltaRio.Controllers
                             {
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Trans_Payment", TypeName = "[dbo].[t_type_Trans_Payment]", Value = TransInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBody_Payment", TypeName = "[dbo].[t_type_TransBody_Payment]", Value = TransBodyInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = @param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Int, Direction = ParameterDirection.Input, ParameterName = "@iDocType", Value = iDocType},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = @param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = @param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
                             };
 
                     using (SqlConnection sqlCon = new SqlConnection(strConnection))
@@ -509,10 +509,10 @@ namespace CaltaRio.Controllers
                             {
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Trans_Receipt", TypeName = "[dbo].[t_type_Trans_Payment]", Value = TransInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBody_Receipt", TypeName = "[dbo].[t_type_TransBody_Payment]", Value = TransBodyInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = @param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Int, Direction = ParameterDirection.Input, ParameterName = "@iDocType", Value = iDocType},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = @param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = @param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
                             };
 
                     using (SqlConnection sqlCon = new SqlConnection(strConnection))
@@ -581,10 +581,10 @@ namespace CaltaRio.Controllers
                             {
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Trans_OpeningStock", TypeName = "[dbo].[t_type_Trans_OpeningStock]", Value = TransInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBody_OpeningStock", TypeName = "[dbo].[t_type_TransBody_OpeningStock]", Value = TransBodyInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = @param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Int, Direction = ParameterDirection.Input, ParameterName = "@iDocType", Value = iDocType},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = @param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = @param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
                             };
 
                     using (SqlConnection sqlCon = new SqlConnection(strConnection))
@@ -653,10 +653,10 @@ namespace CaltaRio.Controllers
                             {
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Trans_Stock", TypeName = "[dbo].[t_type_Trans_Stock]", Value = TransInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransBody_Stock", TypeName = "[dbo].[t_type_TransBody_Stock]", Value = TransBodyInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = @param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_Attachment", TypeName = "[dbo].[t_type_Attachment]",IsNullable = param_Attach_NULL, Value = AttachInsert == null ? Convert.DBNull : AttachInsert},
                                 new SqlParameter{SqlDbType = SqlDbType.Int, Direction = ParameterDirection.Input, ParameterName = "@iDocType", Value = iDocType},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = @param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
-                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = @param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransFooter", TypeName = "[dbo].[t_type_TransFooter]",IsNullable = param_Footer_NULL, Value = FooterInsert == null ? Convert.DBNull : FooterInsert},
+                                new SqlParameter{SqlDbType = SqlDbType.Structured, Direction = ParameterDirection.Input, ParameterName = "@t_type_TransAdjust", TypeName = "[dbo].[t_type_TransAdjust]",IsNullable = param_Adjust_NULL, Value = AdjustInsert == null ? Convert.DBNull : AdjustInsert}
                             };
 
                     // Unlike the other branches, this one has no return inside the using block.
