@@ -268,9 +268,8 @@ namespace CaltaRio.Controllers
             try
             {
                 int i = 0;
-                HttpRequest httpFileCollection;
-                httpFileCollection = HttpContext.Current.Request as HttpRequest;
-                string json = httpFileCollection.Form[0];
+                HttpRequest httpRequest = HttpContext.Current.Request;
+                string json = httpRequest.Form[0];
 
                 LeaveApplication obj = JsonConvert.DeserializeObject<LeaveApplication>(json);
 
@@ -279,9 +278,9 @@ namespace CaltaRio.Controllers
                 dt.Columns.Add("iHalfDay", typeof(int));
                 dt.Columns.Add("iType", typeof(int));
 
-                foreach (LeaveApplicationDetails docinfolst in obj.Body)
+                foreach (LeaveApplicationDetails detail in obj.Body)
                 {
-                    dt.Rows.Add(docinfolst.sDate, docinfolst.iHalfDay, docinfolst.iType);
+                    dt.Rows.Add(detail.sDate, detail.iHalfDay, detail.iType);
                 }
 
                 SqlParameter[] param = new SqlParameter[] {
@@ -321,7 +320,7 @@ namespace CaltaRio.Controllers
                 }
                 if (i > 0)
                 {
-                    if (httpFileCollection.Files.Count > 0)
+                    if (httpRequest.Files.Count > 0)
                     {
                         if (obj.iTransId == 0)
                         {
@@ -337,13 +336,13 @@ namespace CaltaRio.Controllers
                         {
                             Directory.CreateDirectory(outputdirectory);
                         }
-                        for (var i1 = 0; i1 < httpFileCollection.Files.Count; i1++)
+                        for (var i1 = 0; i1 < httpRequest.Files.Count; i1++)
                         {
-                            var uploadfiles = httpFileCollection.Files[i1];
-                            if (uploadfiles.FileName != "")
+                            var uploadFile = httpRequest.Files[i1];
+                            if (uploadFile.FileName != "")
                             {
-                                string sFileName = outputdirectory + Path.GetFileName(uploadfiles.FileName);
-                                uploadfiles.SaveAs(sFileName);
+                                string sFileName = outputdirectory + Path.GetFileName(uploadFile.FileName);
+                                uploadFile.SaveAs(sFileName);
                             }
                         }
                     }
@@ -671,19 +670,19 @@ namespace CaltaRio.Controllers
         {
             try
             {
-                GroupDetails dtlines = JsonConvert.DeserializeObject<GroupDetails>(json);
-                if (dtlines.sSearch == null)
+                GroupDetails groupDetails = JsonConvert.DeserializeObject<GroupDetails>(json);
+                if (groupDetails.sSearch == null)
                 {
-                    dtlines.sSearch = "";
+                    groupDetails.sSearch = "";
                 }
 
                 DataTable dt = new DataTable();
                 dt.Columns.Add("iGroupId", typeof(int));
                 dt.Columns.Add("iMaxId", typeof(int));
 
-                foreach (Group docinfolst in dtlines.Details)
+                foreach (Group group in groupDetails.Details)
                 {
-                    dt.Rows.Add(docinfolst.iGroupId, docinfolst.iMaxId);
+                    dt.Rows.Add(group.iGroupId, group.iMaxId);
                 }
 
                 SqlParameter[] param = new SqlParameter[] {
@@ -692,10 +691,10 @@ namespace CaltaRio.Controllers
 
                 cmdData = new SqlCommand("xsp_t_GetChatSummary");
                 cmdData.CommandType = CommandType.StoredProcedure;
-                cmdData.Parameters.AddWithValue("@iDisplayLength", dtlines.iDisplayLength);
-                cmdData.Parameters.AddWithValue("@iDisplayStart", dtlines.iDisplayStart);
-                cmdData.Parameters.AddWithValue("@sSearch", dtlines.sSearch);
-                cmdData.Parameters.AddWithValue("@iUser", dtlines.iUser);
+                cmdData.Parameters.AddWithValue("@iDisplayLength", groupDetails.iDisplayLength);
+                cmdData.Parameters.AddWithValue("@iDisplayStart", groupDetails.iDisplayStart);
+                cmdData.Parameters.AddWithValue("@sSearch", groupDetails.sSearch);
+                cmdData.Parameters.AddWithValue("@iUser", groupDetails.iUser);
 
                 cmdData.Parameters.Add(param[0]);
                 cmdData.Connection = conn;
@@ -750,15 +749,15 @@ namespace CaltaRio.Controllers
         {
             try
             {
-                GroupDetails dtlines = JsonConvert.DeserializeObject<GroupDetails>(json);
+                GroupDetails groupDetails = JsonConvert.DeserializeObject<GroupDetails>(json);
 
                 DataTable dt = new DataTable();
                 dt.Columns.Add("iGroupId", typeof(int));
                 dt.Columns.Add("iMaxId", typeof(int));
 
-                foreach (Group docinfolst in dtlines.Details)
+                foreach (Group group in groupDetails.Details)
                 {
-                    dt.Rows.Add(docinfolst.iGroupId, docinfolst.iMaxId);
+                    dt.Rows.Add(group.iGroupId, group.iMaxId);
                 }
 
                 SqlParameter[] param = new SqlParameter[] {
@@ -767,7 +766,7 @@ namespace CaltaRio.Controllers
 
                 cmdData = new SqlCommand("xsp_t_GetNotification");
                 cmdData.CommandType = CommandType.StoredProcedure;
-                cmdData.Parameters.AddWithValue("@iUser", dtlines.iUser);
+                cmdData.Parameters.AddWithValue("@iUser", groupDetails.iUser);
 
                 cmdData.Parameters.Add(param[0]);
                 cmdData.Connection = conn;
