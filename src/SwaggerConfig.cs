@@ -8,8 +8,6 @@ namespace CaltaRio
     {
         public static void Register()
         {
-            var thisAssembly = typeof(SwaggerConfig).Assembly;
-
             // Publishes a single API version; the empty UI callback keeps the default interactive
             // page settings.
             GlobalConfiguration.Configuration
