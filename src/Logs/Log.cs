@@ -64,9 +64,9 @@ namespace CaltaRio.Logs
             try
             {
                 string logPrefix = "SydaTor";
-                string datetime = DateTime.Now.Date.ToString("yyyyMMdd");
-                string logdate = logPrefix + datetime;
-                FileInfo file = new FileInfo(LogDirectory + "\\" + logdate + ".txt");
+                string date = DateTime.Now.Date.ToString("yyyyMMdd");
+                string logFileName = logPrefix + date;
+                FileInfo file = new FileInfo(LogDirectory + "\\" + logFileName + ".txt");
                 using (StreamWriter write = file.AppendText())
                 {
                     write.Write("\r\n\n" + "---------------------------------------------------------------" + "\n\n" + "Log Entry : ");
